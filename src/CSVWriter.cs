@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Diagnostics;
+
+namespace CLRTools
+{
+    public class CSVWriter
+    {
+        private string mFileName;
+        private List<StringCollection> mRows = new List<StringCollection>();
+
+        public CSVWriter()
+        {
+        }
+
+        public CSVWriter(string aFileName)
+        {
+            FileName = aFileName;
+        }
+
+        #region Public Methods
+        public string FileName
+        {
+            get
+            {
+                return mFileName;
+            }
+
+            set
+            {
+                mFileName = value;
+            }
+        }
+
+        public void ClearContents()
+        {
+            mRows.Clear();
+        }
+
+        public void AddRow(StringCollection aData)
+        {
+            this.mRows.Add(aData);
+        }
+
+        public void Write()
+        {
+            if (this.FileName == null)
+            {
+                Trace.WriteLine("Throw Exception:Unable to write to a file without the file name being set");
+                throw new InvalidOperationException();
+            }
+
+            StreamWriter aStream = new StreamWriter(this.FileName, true);
+            foreach (StringCollection aRow in mRows)
+            {
+                this.WriteRow(aStream, aRow);
+            }
+
+            aStream.Close();
+        }
+        #endregion
+
+        #region Local methods
+        protected void WriteRow(TextWriter aStream, StringCollection aRow)
+        {
+            foreach (String sItem in aRow)
+            {
+                WriteItem(aStream, sItem);
+                aStream.Write(",");
+            }
+            // Write line termination character sequence
+            aStream.Write(Environment.NewLine);
+        }
+
+        protected void WriteItem(TextWriter aStream, Object aData)
+        {
+            if (aData == null)
+            {
+                return;
+            }
+            string item = aData.ToString();
+            if (item.IndexOfAny(("\",\n\r").ToCharArray()) >= 0)
+            {
+                item = "\"" + item.Replace("\"", "\"\"") + "\"";
+            }
+            aStream.Write(item);
+        }
+        #endregion
+    }
+}

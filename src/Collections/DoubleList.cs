@@ -1,0 +1,28 @@
+using System;
+
+namespace CLRTools.Collections
+{
+    /// <summary>
+    /// Paged list of doubles using pages of 999 items instead of the base default of 10000.
+    /// </summary>
+    public class DoubleList : PagedList<double>
+    {
+        public DoubleList()
+        {
+            // Set before any item is added, but the base constructor has already allocated its
+            // first page at 10000.
+            mPageSize = 999;
+        }
+
+        public DoubleList(double[] src): this()
+        {
+            if (src == null)
+                throw new ArgumentNullException(nameof(src));
+
+            foreach (double val in src)
+            {
+                Add(val);
+            }
+        }
+    }
+}
