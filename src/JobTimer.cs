@@ -107,8 +107,12 @@ namespace CLRTools
             this.TotalTime += this.Time.TotalMilliseconds;
         }
 
+        /// <summary>
+        /// Traces msg, the name given to Start and the total time in milliseconds under Category.
+        /// </summary>
         public void DumpTotalTime(string msg)
         {
+            System.Diagnostics.Trace.WriteLine(msg + " " + mName + ": " + TotalTime + " ms", Category);
         }
     }
 
