@@ -44,7 +44,7 @@ namespace CLRTools
 
             NativeMethods.OnStartApp(mProdInfo);
 
-            mCIPInit = false;
+            mCIPInit = true;
         }
 
         public static void StartCER(IntPtr aHandle,
