@@ -9,9 +9,10 @@ namespace CLRTools.Collections
     {
         public DoubleList()
         {
-            // Set before any item is added, but the base constructor has already allocated its
-            // first page at 10000.
+            // Set before any item is added; Clear replaces the first page that the base
+            // constructor allocated at 10000 with one of the new size.
             mPageSize = 999;
+            Clear();
         }
 
         public DoubleList(double[] src): this()
