@@ -218,9 +218,10 @@ namespace CLRTools
         /// </summary>
         protected override void OnKeyDown(KeyEventArgs e)
         {
-            // KeyValue 107 is the numeric keypad plus key (Keys.Add). Modifiers must be exactly
-            // Control, so Ctrl+Shift+plus still reaches the base.
-            if (!mAllowColumnResize && e.KeyValue == 107 && e.Modifiers == Keys.Control)
+            // Keys.Add (107) is the numeric keypad plus key; KeyCode is compared because Mono's
+            // KeyValue also carries the modifiers. Modifiers must be exactly Control, so
+            // Ctrl+Shift+plus still reaches the base.
+            if (!mAllowColumnResize && e.KeyCode == Keys.Add && e.Modifiers == Keys.Control)
             {
                 // base.OnKeyDown is skipped as well, so KeyDown subscribers never see this
                 // keystroke.
