@@ -3,8 +3,8 @@
  * Once the control is created, it subscribes to the cursor and double-click events of the header
  * wrapper and marks them handled while resizing is disallowed. WndProc vetoes the header's
  * begin-track notification, and OnKeyDown swallows the Ctrl+numpad-plus shortcut. The handlers are
- * removed when the handle is destroyed. The last column's width is recalculated on creation and
- * whenever AutoResizeLastColumn changes.
+ * removed when the handle is destroyed. The last column's width is recalculated on creation, on
+ * resize and whenever AutoResizeLastColumn changes.
  */
 using System;
 using System.Windows.Forms;
@@ -121,6 +121,15 @@ namespace CLRTools
         }
 
         /// <summary>
+        /// Raises the Resize event after stretching the last column to the new width.
+        /// </summary>
+        protected override void OnResize(EventArgs e)
+        {
+            UpdateLastColumnWidth();
+            base.OnResize(e);
+        }
+
+        /// <summary>
         /// Prevent double-clicks on column header from resizing the column if this
         /// feature is disabled.
         /// </summary>
@@ -150,9 +159,10 @@ namespace CLRTools
             // Does nothing when the feature is off or the list has no columns.
             if (mAutoResizeLastColumn && (Columns.Count > 0))
             {
-                // The last column gets the control width minus all other column widths. For
-                // example, a width of 400 with columns of 100 and 120 before it gives 180.
-                int lWidth = base.Width;
+                // The last column gets the client width, which leaves out borders and scroll bars,
+                // minus all other column widths. For example, a client width of 400 with columns of
+                // 100 and 120 before it gives 180.
+                int lWidth = base.ClientSize.Width;
 
                 for (int x = 0; x < Columns.Count - 1; ++x)
                 {

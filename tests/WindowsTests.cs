@@ -179,8 +179,10 @@ public class WindowsTests
             list.KeyDown += (s, e) => keyDowns++;
             list.AutoResizeLastColumn = true;
             list.AutoResizeLastColumn = true;
-            Assert.Equal(120, list.Columns[2].Width);
+            Assert.Equal(list.ClientSize.Width - 180, list.Columns[2].Width);
             Assert.Equal(1, autoChanged);
+            list.Width = 400;
+            Assert.Equal(list.ClientSize.Width - 180, list.Columns[2].Width);
 
             list.AllowColumnResize = false;
             list.AllowColumnResize = false;
