@@ -50,15 +50,19 @@ namespace CLRTools
         {
             Init();
 
-            foreach (ControlState s in mMonitored)
-                if (s.Ctrl == aCtrl)
-                    return s;
-
-            if (aCreateIfMissing)
+            // The list is locked because the timer reads it on a pool thread.
+            lock (mMonitored)
             {
-                ControlState res = new ControlState() { Ctrl = aCtrl };
-                mMonitored.Add(res);
-                return res;
+                foreach (ControlState s in mMonitored)
+                    if (s.Ctrl == aCtrl)
+                        return s;
+
+                if (aCreateIfMissing)
+                {
+                    ControlState res = new ControlState() { Ctrl = aCtrl };
+                    mMonitored.Add(res);
+                    return res;
+                }
             }
 
             return null;
@@ -76,8 +80,11 @@ namespace CLRTools
                 && aState.Enter == null
                 && aState.Leave == null)
             {
-                if (mMonitored.Contains(aState))
-                    mMonitored.Remove(aState);
+                lock (mMonitored)
+                {
+                    if (mMonitored.Contains(aState))
+                        mMonitored.Remove(aState);
+                }
             }
         }
 
@@ -188,11 +195,17 @@ namespace CLRTools
 
         private static void Invalidate(object sender, MouseEventArgs e)
         {
-            // The control is invalidated only when the sender itself has a monitored state.
-            // Otherwise the event is ignored.
-            ControlState state = GetState(sender as UserControl);
-            if (state != null)
-                state.Ctrl.Invalidate();
+            // The sender or its nearest parent with a monitored state is invalidated, so a click on
+            // a child registered with its top control repaints that control.
+            for (Control c = sender as Control; c != null; c = c.Parent)
+            {
+                ControlState state = GetState(c);
+                if (state != null)
+                {
+                    state.Ctrl.Invalidate();
+                    return;
+                }
+            }
         }
 
         public static void RegisterInvalidateOnMouseUpDown(this Control aThis, bool aIncludeChildren = true)
@@ -253,14 +266,20 @@ namespace CLRTools
         {
             // This loop runs backwards so that RemoveAt does not shift entries that have not been
             // checked yet. Removing disposed controls here also keeps the foreach below from
-            // touching them.
-            for (int i = mMonitored.Count - 1; i >= 0; i--)
+            // touching them. The foreach walks a copy, so UI code and the Enter and Leave
+            // callbacks may register and deregister meanwhile.
+            ControlState[] states;
+            lock (mMonitored)
             {
-                if (mMonitored[i].Ctrl.IsDisposed)
-                    mMonitored.RemoveAt(i);
+                for (int i = mMonitored.Count - 1; i >= 0; i--)
+                {
+                    if (mMonitored[i].Ctrl.IsDisposed)
+                        mMonitored.RemoveAt(i);
+                }
+                states = mMonitored.ToArray();
             }
 
-            foreach (ControlState s in mMonitored)
+            foreach (ControlState s in states)
             {
                 Control ctrl = s.Ctrl;
                 // Hidden or disabled controls are skipped without changing MouseOver. The enter or
@@ -318,7 +337,7 @@ namespace CLRTools
                         // HideTooltip is called only if the tooltip was showing. The state is
                         // still reset either way, so a fresh stillness period is needed before it
                         // shows again.
-                        if (ShouldHideTooltip(s))
+                        if (s.ToolTipShowing)
                             s.HideTooltip();
 
                         s.ToolTipInitialPosition = Cursor.Position;

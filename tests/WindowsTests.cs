@@ -53,13 +53,18 @@ public class WindowsTests
         public void Press() { OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0)); }
     }
 
+    class ButtonProbe : Button
+    {
+        public void Press() { OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0)); }
+    }
+
     [Fact]
     public void MouseEventsHelperTracksThePointer()
     {
         using (var form = new Form { StartPosition = FormStartPosition.Manual, Location = new Point(50, 50), Size = new Size(400, 300) })
         {
             var panel = new Probe { Location = new Point(10, 10), Size = new Size(200, 200) };
-            var child = new Button { Location = new Point(150, 150), Size = new Size(40, 40) };
+            var child = new ButtonProbe { Location = new Point(150, 150), Size = new Size(40, 40) };
             panel.Controls.Add(child);
             form.Controls.Add(panel);
             form.Show();
@@ -67,7 +72,13 @@ public class WindowsTests
             WaitFor(() => false);
 
             int enter = 0, leave = 0, shown = 0, hidden = 0, invalidated = 0;
-            Action onEnter = () => enter++, onLeave = () => leave++, show = () => shown++, hide = () => hidden++;
+            long onceAt = -1, hiddenAt = -1;
+            var watch = Stopwatch.StartNew();
+            Action once = null;
+            once = () => { onceAt = watch.ElapsedMilliseconds; child.DeRegisterEnter(once); };
+            child.RegisterEnter(once);
+            Action onEnter = () => enter++, onLeave = () => leave++, show = () => shown++;
+            Action hide = () => { hidden++; hiddenAt = watch.ElapsedMilliseconds; };
             panel.RegisterEnter(onEnter);
             panel.RegisterLeave(onLeave);
             panel.Invalidated += (s, e) => invalidated++;
@@ -83,6 +94,8 @@ public class WindowsTests
             Assert.Equal(0, hidden);
             Cursor.Position = Centre(child);
             Assert.True(WaitFor(() => hidden == 1));
+            // The child's Enter deregisters it; the panel after it still hides in that same tick.
+            Assert.InRange(hiddenAt - onceAt, 0, 50);
             Assert.True(panel.IsMouseOver());
             Assert.Equal(0, leave);
 
@@ -104,10 +117,12 @@ public class WindowsTests
             panel.RegisterInvalidateOnMouseUpDown();
             invalidated = 0;
             panel.Press();
-            Assert.Equal(1, invalidated);
+            child.Press();
+            Assert.Equal(2, invalidated);
             panel.DeRegisterInvalidateOnMouseUpDown();
             panel.Press();
-            Assert.Equal(1, invalidated);
+            child.Press();
+            Assert.Equal(2, invalidated);
             panel.DeRegisterEnter(onEnter);
 
             Assert.False(panel.HasCapture());
