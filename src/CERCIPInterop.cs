@@ -133,7 +133,8 @@ namespace CLRTools
 
             String company = null;
             String product = null;
-            AssemblyUtils.GetCompanyAndProduct(aType, out company, out product);
+            // Without a type, the attributes are read from the main assembly itself.
+            AssemblyUtils.GetCompanyAndProduct(aType != null ? aType.Assembly : aMainAssembly, out company, out product);
             NativeMethods.SetCompanyName(aProdInfo, company);
             NativeMethods.SetProductName(aProdInfo, product);
             NativeMethods.SetRegKey(aProdInfo, @"Software\" + company + @"\" + product + @"\" + aReleaseString);
@@ -143,8 +144,11 @@ namespace CLRTools
 
             NativeMethods.SetUseAppIcon(aProdInfo, true);
 
-            mGDIAppIcon = aIcon.GetHbitmap();
-            NativeMethods.SetIconId(aProdInfo, mGDIAppIcon);
+            if (aIcon != null)
+            {
+                mGDIAppIcon = aIcon.GetHbitmap();
+                NativeMethods.SetIconId(aProdInfo, mGDIAppIcon);
+            }
 
             string mCIP_BETA = System.Environment.GetEnvironmentVariable("CIP_BETA");
             NativeMethods.SetIsBeta(aProdInfo, (!string.IsNullOrEmpty(mCIP_BETA)) && (mCIP_BETA.Equals("1")));

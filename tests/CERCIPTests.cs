@@ -43,6 +43,17 @@ public class CERCIPTests
     }
 
     [Fact]
+    public void StartCIPWithOnlyTheAssemblyReadsItsAttributes()
+    {
+        CERCIPInterop.StartCIP(typeof(CERCIPTests).Assembly);
+        string[] lines = Lines();
+        Assert.Single(lines);
+        Assert.StartsWith("start product=\"Test Product\" company=\"Test Company\" ", lines[0]);
+        Assert.Contains(" icon=(nil) ", lines[0]);
+        CERCIPInterop.ExitCERCIP();
+    }
+
+    [Fact]
     public void StartCERHandsOnTheWindowAndExitReportsOnce()
     {
         Environment.SetEnvironmentVariable("CIP_BETA", "1");
