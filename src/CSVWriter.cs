@@ -52,23 +52,28 @@ namespace CLRTools
                 throw new InvalidOperationException();
             }
 
-            StreamWriter aStream = new StreamWriter(this.FileName, true);
-            foreach (StringCollection aRow in mRows)
+            using (StreamWriter aStream = new StreamWriter(this.FileName, true))
             {
-                this.WriteRow(aStream, aRow);
-            }
+                foreach (StringCollection aRow in mRows)
+                {
+                    this.WriteRow(aStream, aRow);
+                }
 
-            aStream.Close();
+                aStream.Close();
+            }
         }
         #endregion
 
         #region Local methods
         protected void WriteRow(TextWriter aStream, StringCollection aRow)
         {
+            // The separator goes between items, not after the last one.
+            string lSeparator = string.Empty;
             foreach (String sItem in aRow)
             {
+                aStream.Write(lSeparator);
                 WriteItem(aStream, sItem);
-                aStream.Write(",");
+                lSeparator = ",";
             }
             // Write line termination character sequence
             aStream.Write(Environment.NewLine);

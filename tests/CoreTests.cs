@@ -76,7 +76,7 @@ public class CoreTests
         writer.AddRow(new StringCollection { "a", "b,c", "say \"hi\"", "x\ny", null });
         writer.Write();
         writer.Write();
-        string row = "a,\"b,c\",\"say \"\"hi\"\"\",\"x\ny\",," + Environment.NewLine;
+        string row = "a,\"b,c\",\"say \"\"hi\"\"\",\"x\ny\"," + Environment.NewLine;
         Assert.Equal(row + row, File.ReadAllText(file));
         Assert.Throws<InvalidOperationException>(() => new CSVWriter().Write());
     }
