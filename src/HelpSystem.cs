@@ -153,10 +153,10 @@ namespace CLRTools
         {
             try
             {
-                // Spaces and other characters not allowed in a URI are escaped, so "mesh size"
-                // becomes mesh%20size. Characters already legal in a URI, such as '*' or '&', pass
-                // through unchanged.
-                aSearchString = Uri.EscapeUriString(aSearchString);
+                // Spaces and characters that would end or split the query value, such as '&', '#',
+                // '+' or '=', are escaped, so "mesh size" becomes mesh%20size. The '*' wildcard
+                // passes through unchanged.
+                aSearchString = Uri.EscapeDataString(aSearchString).Replace("%2A", "*");
 
                 string lUrl;
                 if (aOnline == true)
