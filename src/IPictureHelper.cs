@@ -118,8 +118,11 @@ public static class IPictureHelper
             return null;
         }
         // The icon is converted to a Bitmap first, because ImageToIPictureDisp accepts only
-        // bitmaps.
-        return IPictureHelper.ImageToIPictureDisp(ico.ToBitmap());
+        // bitmaps. The picture owns its own copy of the pixels, so the Bitmap is disposed here.
+        using (Bitmap lBitmap = ico.ToBitmap())
+        {
+            return IPictureHelper.ImageToIPictureDisp(lBitmap);
+        }
     }
         
     /// <summary>
