@@ -33,7 +33,7 @@ namespace CLRTools
         uint mProcessors            = 1;
 
         /// <summary>
-        /// Replaced in GetProcessorInfo, where it becomes true only for the IA64 and AMD64
+        /// Replaced in GetProcessorInfo, where it becomes true only for the IA64, AMD64 and ARM64
         /// architecture values.
         /// </summary>
         bool m64BitCPU              = true;
@@ -79,10 +79,10 @@ namespace CLRTools
                     m64BitCPU = true;
                     break;
                 case NativeMethods.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_AMD64:
+                case NativeMethods.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_ARM64:
                     m64BitCPU = true;
                     break;
-                // 32-bit Intel, unknown and any unlisted architecture value count as not 64-bit;
-                // an ARM64 value, for instance, falls to default and gives false.
+                // 32-bit Intel, unknown and any unlisted architecture value count as not 64-bit.
                 case NativeMethods.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_INTEL:   
                 case NativeMethods.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_UNKNOWN: 
                 default:

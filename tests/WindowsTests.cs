@@ -19,7 +19,7 @@ public class WindowsTests
         var info = new MachineInfo();
         Assert.Equal((uint)Environment.ProcessorCount, info.Processors);
         string arch = Process.Start(new ProcessStartInfo("uname", "-m") { RedirectStandardOutput = true, UseShellExecute = false }).StandardOutput.ReadToEnd().Trim();
-        Assert.Equal(arch == "x86_64", info.Is64BitCPU);
+        Assert.Equal(arch == "x86_64" || arch == "aarch64", info.Is64BitCPU);
         string memTotal = File.ReadAllLines("/proc/meminfo").First(l => l.StartsWith("MemTotal:"));
         ulong kb = ulong.Parse(memTotal.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[1]);
         Assert.Equal(kb * 1024, info.PhysicalMem);
