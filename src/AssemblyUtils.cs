@@ -114,13 +114,16 @@ namespace CLRTools
                 {
                     try
                     {
-                        object rootValue = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(mProductRootKey, Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree).GetValue("SerialNumber");
-                        if (rootValue == null)
+                        using (Microsoft.Win32.RegistryKey lKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(mProductRootKey, Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree))
                         {
-                            return string.Empty;
-                        }
+                            object rootValue = lKey.GetValue("SerialNumber");
+                            if (rootValue == null)
+                            {
+                                return string.Empty;
+                            }
 
-                        return (string)rootValue;
+                            return (string)rootValue;
+                        }
                     }
                     catch
                     {
@@ -142,13 +145,16 @@ namespace CLRTools
                 {
                     try
                     {
-                        object rootValue = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(mProductRootKey, Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree).GetValue("Locale");
-                        if (rootValue == null)
+                        using (Microsoft.Win32.RegistryKey lKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(mProductRootKey, Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree))
                         {
-                            return 0;
-                        }
+                            object rootValue = lKey.GetValue("Locale");
+                            if (rootValue == null)
+                            {
+                                return 0;
+                            }
 
-                        return System.Globalization.CultureInfo.GetCultureInfo((string)rootValue).LCID;
+                            return System.Globalization.CultureInfo.GetCultureInfo((string)rootValue).LCID;
+                        }
                     }
                     catch
                     {
@@ -170,13 +176,16 @@ namespace CLRTools
                 {
                     try
                     {
-                        object rootValue = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(mProductRootKey + @"\CadManagerControl", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree).GetValue("ProductLine");
-                        if (rootValue == null)
+                        using (Microsoft.Win32.RegistryKey lKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(mProductRootKey + @"\CadManagerControl", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree))
                         {
-                            return string.Empty;
-                        }
+                            object rootValue = lKey.GetValue("ProductLine");
+                            if (rootValue == null)
+                            {
+                                return string.Empty;
+                            }
 
-                        return (string)rootValue;
+                            return (string)rootValue;
+                        }
                     }
                     catch
                     {
