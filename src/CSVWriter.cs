@@ -58,8 +58,6 @@ namespace CLRTools
                 {
                     this.WriteRow(aStream, aRow);
                 }
-
-                aStream.Close();
             }
         }
         #endregion
