@@ -96,7 +96,7 @@ public static class IPictureHelper
         // With fOwn set to true, the picture object owns the bitmap handle and destroys it when it
         // is released. Any nonzero HRESULT gives null.
         int hr = OleCreatePictureIndirect(pictdesc, ref iidIPictureDisp, true, out picture);
-        if (hr == 0)
+        if (hr == S_OK)
         {
             return picture as stdole.IPictureDisp;
         }
@@ -147,7 +147,7 @@ public static class IPictureHelper
             return null;
         }
         // Only bitmap pictures (type 1) are read; icons and metafiles return null.
-        if (pict.Type != 1) // PICTYPE_BITMAP
+        if (pict.Type != (short)PICTYPE.PICTYPE_BITMAP)
         {
             return null;
         }
