@@ -78,7 +78,7 @@ namespace CLRTools
 
         public static MemoryStream DecompressStreamToMemoryStream(MemoryStream aStream)
         {
-            Trace.WriteLine("" + "Unzip buffer input size: " + aStream.Length.ToString());
+            Trace.WriteLine("Unzip buffer input size: " + aStream.Length.ToString());
             using (GZipStream zipStream = new GZipStream(aStream, CompressionMode.Decompress))
             {
                 MemoryStream result = new MemoryStream();
