@@ -150,8 +150,8 @@ namespace CLRTools
                 NativeMethods.SetIconId(aProdInfo, mGDIAppIcon);
             }
 
-            string mCIP_BETA = System.Environment.GetEnvironmentVariable("CIP_BETA");
-            NativeMethods.SetIsBeta(aProdInfo, (!string.IsNullOrEmpty(mCIP_BETA)) && (mCIP_BETA.Equals("1")));
+            string lCIPBeta = System.Environment.GetEnvironmentVariable("CIP_BETA");
+            NativeMethods.SetIsBeta(aProdInfo, (!string.IsNullOrEmpty(lCIPBeta)) && (lCIPBeta.Equals("1")));
 
             NativeMethods.SetOnlyCreateDump(aProdInfo, false);
 

@@ -83,8 +83,8 @@ namespace CLRTools
             mViewHandle = aViewHandle;
         }
 
-        public ControlColEventArgs(Control.ControlCollection aCollcetion, Boolean aBtnCheck, IntPtr aViewHandle)
-            : base(aCollcetion)
+        public ControlColEventArgs(Control.ControlCollection aCollection, Boolean aBtnCheck, IntPtr aViewHandle)
+            : base(aCollection)
         {
             mBtnCheck = aBtnCheck;
             mViewHandle = aViewHandle;

@@ -148,7 +148,7 @@ namespace CLRTools
        /// Wilcards (*) are allowed.
        /// </summary>
        /// <param name="aSearchString">Search string</param>
-       /// <param name="aOnline">If true, use the manufacturer's online help system</param>
+       /// <param name="online">If true, use the manufacturer's online help system</param>
         public void SearchHelp(string aSearchString, bool aOnline)
         {
             try
@@ -313,15 +313,15 @@ namespace CLRTools
                 return mDefaultBrowser;
             }
             // Otherwise, fetch it from the registry ...
-            Microsoft.Win32.RegistryKey mKey = null;
+            Microsoft.Win32.RegistryKey lKey = null;
             try
             {
                 // The key's default value is a command line such as "C:\Browser\browser.exe" -url
                 // "%1".
-                mKey            = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey("HTTP\\shell\\open\\command", false);
+                lKey            = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey("HTTP\\shell\\open\\command", false);
                 // Quotes are removed and the text lower-cased, so the example becomes
                 // c:\browser\browser.exe -url %1.
-                mDefaultBrowser = mKey.GetValue(null).ToString().ToLower().Replace("\"", "");
+                mDefaultBrowser = lKey.GetValue(null).ToString().ToLower().Replace("\"", "");
                 // If arguments follow the executable, everything after the last ".exe" is cut off,
                 // leaving c:\browser\browser.exe; a value that already ends in exe is kept whole.
                 if (!mDefaultBrowser.EndsWith("exe"))
@@ -332,9 +332,9 @@ namespace CLRTools
             finally
             {
                 // The key is closed on every path, and exceptions still propagate to the caller.
-                if (mKey != null)
+                if (lKey != null)
                 {
-                    mKey.Close();
+                    lKey.Close();
                 }
             }
             return mDefaultBrowser;
