@@ -148,7 +148,7 @@ namespace CLRTools
        /// Wilcards (*) are allowed.
        /// </summary>
        /// <param name="aSearchString">Search string</param>
-       /// <param name="online">If true, use the manufacturer's online help system</param>
+       /// <param name="aOnline">If true, use the manufacturer's online help system</param>
         public void SearchHelp(string aSearchString, bool aOnline)
         {
             try
@@ -187,7 +187,7 @@ namespace CLRTools
         /// <summary>
         /// Opens the specified URL using the user's default browser.
         /// </summary>
-        /// <param name="url">Fully qualified URL</param>
+        /// <param name="aUrl">Fully qualified URL</param>
         public void OpenFullUrl(string aUrl)
         {
             // Unlike SearchHelp, this method does not catch anything: a failure to read the
@@ -204,8 +204,8 @@ namespace CLRTools
         /// <summary>
         /// Opens the specified help URL in the user's default browser.
         /// </summary>
-        /// <param name="url">help URL, corresponding to a help context ID</param>
-        /// <param name="online">optional flag indicating if URL is for online or local help system</param>
+        /// <param name="aUrl">help URL, corresponding to a help context ID</param>
+        /// <param name="aOnline">optional flag indicating if URL is for online or local help system</param>
         public bool OpenHelpUrl(string aUrl, bool aOnline, bool aAddin, Control aParentCtrl)
         {
             // Holds the caller's cursor so that the finally block can restore it after the busy

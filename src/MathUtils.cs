@@ -68,9 +68,9 @@ namespace CLRTools
         /// <param name="r">Red</param>
         /// <param name="g">Green</param>
         /// <param name="b">Blue</param>
-        /// <param name="H">Hue, range = 0..HSLMAX</param>
-        /// <param name="L">Luminance, range = 0..HSLMAX</param>
-        /// <param name="S">Saturation, range = 0..HSLMAX</param>
+        /// <param name="H">Hue, range = 0..HLSMAX</param>
+        /// <param name="L">Luminance, range = 0..HLSMAX</param>
+        /// <param name="S">Saturation, range = 0..HLSMAX</param>
         public static void RGBtoHLS(byte r, byte g, byte b, out int H, out int L, out int S)
         {
             int aR = r;
@@ -151,9 +151,9 @@ namespace CLRTools
         /// <summary>
         /// Utility routine for converting HLS to RGB
         /// </summary>
-        /// <param name="hue">Hue, range = 0..HSLMAX</param>
-        /// <param name="lum">Luminance, range = 0..HSLMAX</param>
-        /// <param name="sat">Saturation, range = 0..HSLMAX</param>
+        /// <param name="hue">Hue, range = 0..HLSMAX</param>
+        /// <param name="lum">Luminance, range = 0..HLSMAX</param>
+        /// <param name="sat">Saturation, range = 0..HLSMAX</param>
         /// <param name="R">Red</param>
         /// <param name="G">Green</param>
         /// <param name="B">Blue</param>
