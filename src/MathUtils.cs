@@ -73,13 +73,9 @@ namespace CLRTools
         /// <param name="S">Saturation, range = 0..HLSMAX</param>
         public static void RGBtoHLS(byte r, byte g, byte b, out int H, out int L, out int S)
         {
-            int aR = r;
-           	int aG = g;
-	        int aB = b;
-
 	        // calculate lightness
-	        byte lMax = (byte)Math.Max(Math.Max(aR, aG), aB);
-	        byte lMin = (byte)Math.Min(Math.Min(aR, aG), aB);
+	        byte lMax = Math.Max(Math.Max(r, g), b);
+	        byte lMin = Math.Min(Math.Min(r, g), b);
 	        // Lightness is (max+min)*240/510, rounded. For pure red (255,0,0) this is
 	        // (255*240+255)/510 = 120.
 	        L = ((lMax + lMin) * HLSMAX + RGBMAX) / ( 2 * RGBMAX);
@@ -103,15 +99,15 @@ namespace CLRTools
 				         / (2 * RGBMAX - lMax - lMin);
 
 		        // hue
-                int rr = (((lMax - aR) * (HLSMAX / 6)) + ((lMax - lMin) / 2)) / (lMax - lMin);
-                int gg = (((lMax - aG) * (HLSMAX / 6)) + ((lMax - lMin) / 2)) / (lMax - lMin);
-                int bb = (((lMax - aB) * (HLSMAX / 6)) + ((lMax - lMin) / 2)) / (lMax - lMin);
+                int rr = (((lMax - r) * (HLSMAX / 6)) + ((lMax - lMin) / 2)) / (lMax - lMin);
+                int gg = (((lMax - g) * (HLSMAX / 6)) + ((lMax - lMin) / 2)) / (lMax - lMin);
+                int bb = (((lMax - b) * (HLSMAX / 6)) + ((lMax - lMin) / 2)) / (lMax - lMin);
 		        // rr, gg and bb measure how far each channel lies below the maximum, in sixths of
 		        // the hue circle (40 units each). For pure red, rr=0 and gg=bb=40, so H = bb-gg =
 		        // 0. For pure green, H = 80+rr-bb = 80+40-40 = 80.
-		        if (aR == lMax)
+		        if (r == lMax)
 			        H = bb - gg;
-		        else if (aG == lMax)
+		        else if (g == lMax)
 			        H = HLSMAX / 3 + rr - bb;
 		        else
 			        H = 2 * HLSMAX / 3 + gg - rr;
