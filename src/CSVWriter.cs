@@ -52,11 +52,11 @@ namespace CLRTools
                 throw new InvalidOperationException();
             }
 
-            using (StreamWriter aStream = new StreamWriter(this.FileName, true))
+            using (StreamWriter lStream = new StreamWriter(this.FileName, true))
             {
-                foreach (StringCollection aRow in mRows)
+                foreach (StringCollection lRow in mRows)
                 {
-                    this.WriteRow(aStream, aRow);
+                    this.WriteRow(lStream, lRow);
                 }
             }
         }
