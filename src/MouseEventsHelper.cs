@@ -233,18 +233,15 @@ namespace CLRTools
 
         private static bool ShouldShowTooltip(ControlState aControlState)
         {
-            bool res = !aControlState.ToolTipShowing
-                       && aControlState.ToolTipElapsedTime >= aControlState.ToolTipAutomaticDelay;
-
-            return res;
+            return !aControlState.ToolTipShowing
+                   && aControlState.ToolTipElapsedTime >= aControlState.ToolTipAutomaticDelay;
         }
 
         private static bool ShouldHideTooltip(ControlState aControlState)
         {
-            bool res = aControlState.ToolTipShowing
-                       && (aControlState.ToolTipInitialPosition != Cursor.Position
-                           || aControlState.ToolTipElapsedTime >= aControlState.ToolTipAutomaticDelay * 10);
-            return res;
+            return aControlState.ToolTipShowing
+                   && (aControlState.ToolTipInitialPosition != Cursor.Position
+                       || aControlState.ToolTipElapsedTime >= aControlState.ToolTipAutomaticDelay * 10);
         }
 
         /// <summary>
