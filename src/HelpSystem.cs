@@ -288,11 +288,9 @@ namespace CLRTools
         /// </summary>
         public void OpenOfflineHelpDownloadUrl()
         {
-            string _url;
             // The release string becomes the suffix of the download address, for example -2019
             // with the factory's release.
-            _url                        = string.Format("www.vendor.example/adviser-offlinehelp-{0}",  this.mOnlineHelpRelease);
-            OpenFullUrl(_url);
+            OpenFullUrl(string.Format("www.vendor.example/adviser-offlinehelp-{0}",  this.mOnlineHelpRelease));
         }
 
         #endregion
